@@ -291,7 +291,7 @@ namespace X2XML
 			this.mchkMzRange.Size = new System.Drawing.Size(128, 24);
 			this.mchkMzRange.TabIndex = 4;
 			this.mchkMzRange.Text = "Choose M/z Range";
-			this.mchkMzRange.CheckStateChanged += new System.EventHandler(this.mchkMzRange_CheckStateChanged);
+			this.mchkMzRange.CheckedChanged += new System.EventHandler(this.mchkMzRange_CheckStateChanged);
 			// 
 			// label1
 			// 
@@ -765,9 +765,6 @@ namespace X2XML
 			catch(Exception ex)
 			{
 				MessageBox.Show(this,ex.Message+ex.StackTrace);
-				// Cleared so the next Convert click builds a new converter instead of reusing one
-				// that failed.
-				mobjX2XML = null;
 			}
             
 			
