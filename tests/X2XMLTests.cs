@@ -91,8 +91,10 @@ namespace X2XML.Tests
 		[Fact]
 		public void StartShowsIconAndResultsPathFollowsTypedPath()
 		{
+			// Checked before the form is made: without it, the constructor shows a modal box.
+			Assert.IsType<System.Drawing.Icon>(new System.Resources.ResourceManager(typeof(mFrmX2XML)).GetObject("$this.Icon"));
 			ShowForm("", -1);
-			Assert.NotNull(mobj_form.Icon);
+			Assert.Equal(16, mobj_form.Icon.Width);
 			Find<TextBox>("mtxtSfolderPath").Text = mstr_folder;
 			Assert.Equal("Results file path: " + mstr_folder + ".mzXML", Find<Label>("mlbl_ResultsFilePath").Text);
 			Find<TextBox>("mtxtSfolderPath").Text = Path.Combine(mstr_folder, "missing");
