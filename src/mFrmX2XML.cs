@@ -710,9 +710,15 @@ namespace X2XML
 				FinishedDelegate finishDelegate = new FinishedDelegate(FinishOrAbortLoading);
 				this.BeginInvoke(finishDelegate,new object[] { false });				
 			}
+			catch(ThreadAbortException)
+			{
+				// Aborted from the UI thread, whose Abort handler resets the form.
+			}
 			catch(Exception ex)
 			{
 				MessageBox.Show(this,ex.Message+ex.StackTrace);
+				// A failure stops the timer and gives the buttons back as Abort does.
+				this.BeginInvoke(new EventHandler(mbtnAbort_Click),new object[] { null, null });
 			}
 		}
 		private void ProcessFilesThreaded()
@@ -762,9 +768,15 @@ namespace X2XML
 				this.BeginInvoke(finishDelegate,new object[] { false });				
 				GC.Collect();
 			}
+			catch(ThreadAbortException)
+			{
+				// Aborted from the UI thread, whose Abort handler resets the form.
+			}
 			catch(Exception ex)
 			{
 				MessageBox.Show(this,ex.Message+ex.StackTrace);
+				// A failure stops the timer and gives the buttons back as Abort does.
+				this.BeginInvoke(new EventHandler(mbtnAbort_Click),new object[] { null, null });
 			}
             
 			
@@ -815,6 +827,8 @@ namespace X2XML
 			catch(Exception ex)
 			{
 				MessageBox.Show(this,ex.Message+ex.StackTrace);
+				// The chained conversion can fail before it starts, as on a range that is not a number.
+				this.ShowHideButtons(false);
 			}
 		}
 		private void FinishOrAbortProcessing(bool abort) 

@@ -20,6 +20,7 @@ namespace X2XML.Tests
 	{
 		private string mstr_folder = Path.Combine(Path.GetTempPath(), "x2xml_" + Guid.NewGuid().ToString("N"));
 		private mFrmX2XML mobj_form;
+		private int mint_boxes_closed = 0;
 
 		public X2XMLTests()
 		{
@@ -61,6 +62,38 @@ namespace X2XML.Tests
 				Thread.Sleep(20);
 			}
 			Assert.Equal(strStatus, objStatus.Text);
+		}
+
+		/// <summary>
+		/// Closes, from a thread of its own, each message box that a worker thread shows, and
+		/// counts it, so that no test waits on one.
+		/// </summary>
+		private void CloseMessageBoxes()
+		{
+			Thread objThread = new Thread(delegate()
+			{
+				while (!mobj_form.IsDisposed)
+				{
+					Thread.Sleep(50);
+					try
+					{
+						foreach (Form objBox in Application.OpenForms)
+						{
+							if (objBox != mobj_form && objBox.IsHandleCreated)
+							{
+								objBox.Invoke(new MethodInvoker(objBox.Close));
+								mint_boxes_closed++;
+							}
+						}
+					}
+					catch (InvalidOperationException)
+					{
+						// The list of forms changed while it was read; read it again.
+					}
+				}
+			});
+			objThread.IsBackground = true;
+			objThread.Start();
 		}
 
 		/// <summary>
@@ -146,6 +179,34 @@ namespace X2XML.Tests
 			Assert.Equal(new float[] { 600, 2 }, ReadMzXML(Path.Combine(mstr_folder, "b.IMF.mzXML"))[1]);
 			Assert.True(File.Exists(Path.Combine(mstr_folder, "a.IMF.mzXML")));
 			Assert.False(File.Exists(Path.Combine(mstr_folder, "notes.txt.mzXML")));
+		}
+
+		[Fact]
+		public void ConvertFailureShowsErrorThenGivesButtonsBack()
+		{
+			ShowForm(Path.Combine(mstr_folder, "missing.RAW"), 2);
+			CloseMessageBoxes();
+			ClickAndWait("mbtnConvertSfolder", "Cancelled!");
+			Assert.Equal(1, mint_boxes_closed);
+			Assert.True(Find<Button>("mbtnConvertSfolder").Enabled);
+			Assert.True(Find<Button>("mbtnExit").Visible);
+		}
+
+		[Fact]
+		public void AbortStopsConversionWithoutErrorBox()
+		{
+			string strFile = Path.Combine(mstr_folder, "big.txt");
+			using (StreamWriter objWriter = new StreamWriter(strFile))
+				for (int intLine = 0; intLine < 1000000; intLine++)
+					objWriter.WriteLine("1 100 1");
+			ShowForm(strFile, 8);
+			CloseMessageBoxes();
+			Find<Button>("mbtnConvertSfolder").PerformClick();
+			Thread.Sleep(300);
+			ClickAndWait("mbtnAbort", "Cancelled!");
+			Thread.Sleep(300);
+			Assert.Equal(0, mint_boxes_closed);
+			Assert.True(Find<Button>("mbtnConvertSfolder").Enabled);
 		}
 
 		[Fact]
