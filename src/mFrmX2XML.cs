@@ -521,8 +521,8 @@ namespace X2XML
 		
 			if(this.mchkMzRange.Checked == true)
 			{
-				double dblMinMz  = Convert.ToDouble(mtxtMinMz.Text.ToString());
-				double dblMaxMz  = Convert.ToDouble(mtxtMaxMz.Text.ToString());
+				double dblMinMz  = Convert.ToDouble(mtxtMinMz.Text);
+				double dblMaxMz  = Convert.ToDouble(mtxtMaxMz.Text);
 				mobjX2XML.ConsiderMzRange = true;
 				mobjX2XML.MinMz = dblMinMz;
 				mobjX2XML.MaxMz = dblMaxMz;
@@ -533,8 +533,8 @@ namespace X2XML
 			}
 		   if(this.mchkChooseScanRange.Checked == true)
 			{
-				int intminscan   = Convert.ToInt32(mtxtMinScan.Text.ToString());
-				int intmaxscan    = Convert.ToInt32(mtxtMaxScan.Text.ToString());
+				int intminscan   = Convert.ToInt32(mtxtMinScan.Text);
+				int intmaxscan    = Convert.ToInt32(mtxtMaxScan.Text);
 				mobjX2XML.ConsiderScanRange = true;
 				mobjX2XML.MinScan = intminscan;
 				mobjX2XML.MaxScan = intmaxscan;
@@ -758,7 +758,7 @@ namespace X2XML
 				}//end of datatype IMS
 				else
 				{
-					mobjX2XML.FileName = this.mtxtSfolderPath.Text.ToString();
+					mobjX2XML.FileName = this.mtxtSfolderPath.Text;
 					mobjX2XML.ProcessDataset();
 				}
                 
@@ -888,14 +888,14 @@ namespace X2XML
 			{
 				//CHECK FOR whether proper sfolder name has been given as input.
 				string strTemp = "Results file path not defined; please enter a valid path to a folder";
-				string strResultsFilePath = string.Copy(strTemp);
+				string strResultsFilePath = strTemp;
 				if (this.mtxtSfolderPath.TextLength > 0)
 				{
 					if (System.IO.Directory.Exists(this.mtxtSfolderPath.Text))
 					{
 						if (strResultsFilePath.Length > 0)
 						{
-							strResultsFilePath = "Results file path: " + this.mtxtSfolderPath.Text.ToString();
+							strResultsFilePath = "Results file path: " + this.mtxtSfolderPath.Text;
 							strResultsFilePath = strResultsFilePath.TrimEnd("\\".ToCharArray());
 							strResultsFilePath += ".mzXML";
 						}
@@ -908,7 +908,7 @@ namespace X2XML
 					{
 						if (strResultsFilePath.Length > 0)
 						{
-							strResultsFilePath = "Results file path: " + this.mtxtSfolderPath.Text.ToString();
+							strResultsFilePath = "Results file path: " + this.mtxtSfolderPath.Text;
 							strResultsFilePath = strResultsFilePath.TrimEnd("\\".ToCharArray());
 							strResultsFilePath += ".mzXML";
 						}
@@ -1025,7 +1025,7 @@ namespace X2XML
 				this.mbtnUnzipAndConvert.Enabled = false;
 				if(resultDialog == DialogResult.OK)
 				{
-					this.mtxtSfolderPath.Text = objOpenFileDialog.FileName.ToString();
+					this.mtxtSfolderPath.Text = objOpenFileDialog.FileName;
 					// FilterIndex is 1-based and follows the order of the entries in Filter above.
 					// Each case selects the matching combo item and file type.
 					switch(objOpenFileDialog.FilterIndex)
