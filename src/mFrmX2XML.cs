@@ -586,8 +586,7 @@ namespace X2XML
 			}
 			set
 			{
-				FileType menm_tempdataset = value;
-				switch(menm_tempdataset)
+				switch(value)
 				{
 					case FileType.BRUKER:
 						this.mcmbDataSetType.SelectedIndex = 0;

@@ -14,7 +14,7 @@ using X2XML;
 namespace X2XML.Tests
 {
 	/// <summary>
-	/// The jobs through the real window, shown under Xvfb, and the converter's rules.
+	/// Conversions through the real window, shown under Xvfb, and the converter's rules.
 	/// </summary>
 	public class X2XMLTests : IDisposable
 	{
