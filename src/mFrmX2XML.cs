@@ -291,7 +291,7 @@ namespace X2XML
 			this.mchkMzRange.Size = new System.Drawing.Size(128, 24);
 			this.mchkMzRange.TabIndex = 4;
 			this.mchkMzRange.Text = "Choose M/z Range";
-			this.mchkMzRange.CheckedChanged += new System.EventHandler(this.mchkMzRange_CheckStateChanged);
+			this.mchkMzRange.CheckedChanged += new System.EventHandler(this.mchkMzRange_CheckedChanged);
 			// 
 			// label1
 			// 
@@ -925,7 +925,7 @@ namespace X2XML
 			}
 		}
 
-		private void mchkMzRange_CheckStateChanged(object sender, System.EventArgs e) {
+		private void mchkMzRange_CheckedChanged(object sender, System.EventArgs e) {
 			// The panel and its children are toggled together, so the range boxes are only
 			// editable while the box is checked.
 			this.panel2.Enabled = this.mchkMzRange.Checked;
